@@ -28,7 +28,7 @@ namespace Business
         public IList loadAll()
         {
             string sel = "select [Car].[CarNumberPlate],[Driver].[DriverName],[Driver].[Dob],[Car].[PersonalCode],[Driver].[Email],[Driver].[PhoneNumber],[Driver].[Address],[Car].[Type],[Car].[IsPriority],[Car].[PaymentDate] from Driver INNER JOIN Car ON Driver.PersonalCode = Car.PersonalCode";
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             SqlCommand cmd = new SqlCommand(sel, con);
 
             con.Open();
@@ -61,7 +61,7 @@ namespace Business
         {
             try
             {
-                SqlConnection con = new SqlConnection(ConnectionString);
+                using SqlConnection con = new SqlConnection(ConnectionString);
                 string sel = "insert into [Driver](DriverName,Dob,PersonalCode,Email,PhoneNumber,Address) values(@DriverName,@Dob,@PersonalCode,@Email,@PhoneNumber,@Address)";
                 SqlCommand cmd = new SqlCommand(sel, con);
 
@@ -117,7 +117,7 @@ namespace Business
         {
             try
             {
-                SqlConnection con = new SqlConnection(ConnectionString);
+                using SqlConnection con = new SqlConnection(ConnectionString);
                 string sel = "insert into [Car](CarNumberPlate,Type,IsPriority,PersonalCode,PaymentDate) values(@CarNumberPlate,@Type,@IsPriority,@PersonalCode,@PaymentDate)";
                 SqlCommand cmd = new SqlCommand(sel, con);
 
@@ -172,7 +172,7 @@ namespace Business
         {
             try
             {
-                SqlConnection con = new SqlConnection(ConnectionString);
+                using SqlConnection con = new SqlConnection(ConnectionString);
                 // Both WHERE clauses match on the same value they assign, so PersonalCode and
                 // CarNumberPlate cannot be changed here. They only select the row to update.
                 string sel = "UPDATE Driver SET DriverName = @DriverName,Dob = @Dob,PersonalCode = @PersonalCode,Email = @Email,PhoneNumber = @PhoneNumber,Address = @Address WHERE PersonalCode = @PersonalCode"; string sel1 = "UPDATE Car SET CarNumberPlate = @CarNumberPlate,Type = @Type,IsPriority = @IsPriority WHERE CarNumberPlate = @CarNumberPlate ";
@@ -255,7 +255,7 @@ namespace Business
         /// </summary>
         public Drivers loadDriver(string plate)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT [CarNumberPlate],[Type],[IsPriority] FROM [Car] WHERE CarNumberPlate = @plate";
             SqlCommand com = new SqlCommand(sel, con);
             com.Parameters.Add("plate", System.Data.SqlDbType.NVarChar);
@@ -280,7 +280,7 @@ namespace Business
         /// </summary>
         public Drivers Personal(string code)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT [DriverName],[Dob],[PersonalCode],[Email],[PhoneNumber],[Address] FROM [Driver] WHERE PersonalCode = @code";
             SqlCommand com = new SqlCommand(sel, con);
             com.Parameters.Add("code", System.Data.SqlDbType.NVarChar);
@@ -309,7 +309,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchByCarNumberPlate(string carNumber)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
 
             string sel = "select [Car].[CarNumberPlate],[Driver].[DriverName],[Driver].[Dob],[Car].[PersonalCode],[Driver].[Email],[Driver].[PhoneNumber],[Driver].[Address],[Car].[Type],[Car].[IsPriority] from Driver INNER JOIN Car ON Driver.PersonalCode = Car.PersonalCode WHERE CarNumberPlate LIKE @CarNumberPlate";
             SqlCommand cmd = new SqlCommand(sel, con);
@@ -342,7 +342,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchByDriverName(string name)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "select [Car].[CarNumberPlate],[Driver].[DriverName],[Driver].[Dob],[Car].[PersonalCode],[Driver].[Email],[Driver].[PhoneNumber],[Driver].[Address],[Car].[Type],[Car].[IsPriority] from Driver INNER JOIN Car ON Driver.PersonalCode = Car.PersonalCode WHERE DriverName LIKE @DriverName";
             SqlCommand cmd = new SqlCommand(sel, con);
              cmd.Parameters.Add("DriverName", System.Data.SqlDbType.NVarChar);
@@ -371,21 +371,24 @@ namespace Business
         }
 
         /// <summary>
-        /// Deletes in child-to-parent order: the plate's visits first, then the driver's cars, then
-        /// the driver. The reverse order would break the links from History and Car to their parent
-        /// rows.
+        /// Deletes in child-to-parent order: the visits of the plate and of all the driver's cars
+        /// first, then the driver's cars, then the driver. The reverse order would break the links
+        /// from History and Car to their parent rows.
         /// </summary>
         public string Delete(Drivers p)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "DELETE FROM History WHERE CarNumberPlate=@CarNumberPlate";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("CarNumberPlate", System.Data.SqlDbType.NVarChar);
             
                 cmd.Parameters["CarNumberPlate"].Value = p.CarNumberPlate ;
              
-            // Every car of this driver is deleted, but only the visits of p.CarNumberPlate are
-            // removed first. History rows for the driver's other cars stay behind.
+            // Every car of this driver is deleted, so the visits of all its cars are removed first.
+            string selh = "DELETE FROM History WHERE CarNumberPlate IN (SELECT CarNumberPlate FROM Car WHERE PersonalCode=@PersonalCode)";
+            SqlCommand cmdh = new SqlCommand(selh, con);
+            cmdh.Parameters.Add("PersonalCode", System.Data.SqlDbType.NVarChar);
+            cmdh.Parameters["PersonalCode"].Value = p.PersonalCode;
             string sela = "DELETE FROM Car WHERE PersonalCode=@PersonalCode";
             SqlCommand cmda = new SqlCommand(sela, con);
             cmda.Parameters.Add("PersonalCode", System.Data.SqlDbType.NVarChar);
@@ -398,6 +401,7 @@ namespace Business
             // returning the error text. Steps already run stay committed.
             con.Open();
                 cmd.ExecuteNonQuery();
+                cmdh.ExecuteNonQuery();
                 cmda.ExecuteNonQuery();
                 cmdb.ExecuteNonQuery();
             con.Close();
@@ -412,7 +416,7 @@ namespace Business
         {
             try
             {
-                SqlConnection con = new SqlConnection(ConnectionString);
+                using SqlConnection con = new SqlConnection(ConnectionString);
                 string sel = "UPDATE Car SET PaymentDate=@PaymentDate,IsPaid=@IsPaid WHERE CarNumberPlate = @CarNumberPlate";
                 SqlCommand cmd = new SqlCommand(sel, con);
 
@@ -443,7 +447,7 @@ namespace Business
         /// </summary>
         public Drivers ShowByCarPlate(string plate)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Car.[CarNumberPlate],Driver.[DriverName],Driver.[PersonalCode],Driver.[Email],Driver.[Address],Car.[PaymentDate] FROM Driver INNER JOIN Car ON Driver.PersonalCode = Car.PersonalCode WHERE CarNumberPlate = @plate";
             SqlCommand com = new SqlCommand(sel, con);
             com.Parameters.Add("plate", System.Data.SqlDbType.NVarChar);
@@ -470,7 +474,7 @@ namespace Business
         /// </summary>
         public Drivers ShowInfoMain(string plate)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Car.[CarNumberPlate],Driver.[DriverName],Driver.[PersonalCode],Driver.[Email],Driver.[Address],Car.[IsPriority],Car.[IsPaid] FROM Driver INNER JOIN Car ON  Driver.PersonalCode = Car.PersonalCode  WHERE CarNumberPlate = @plate";
             SqlCommand com = new SqlCommand(sel, con);
             com.Parameters.Add("plate", System.Data.SqlDbType.NVarChar);

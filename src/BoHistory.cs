@@ -28,7 +28,7 @@ namespace Business
         {
             try
             {
-                SqlConnection con = new SqlConnection(ConnectionString);
+                using SqlConnection con = new SqlConnection(ConnectionString);
                 string sel = "insert into [History](CarNumberPlate,Date) values(@CarNumberPlate,@Date)";
                 SqlCommand cmd = new SqlCommand(sel, con);
 
@@ -58,7 +58,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchByCarNumberPlate(string date, string plate)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT [CarNumberPlate],[Date] FROM History WHERE [Date]= @date AND CarNumberPlate LIKE @CarNumberPlate";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("date", System.Data.SqlDbType.NVarChar);
@@ -92,7 +92,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchCarByMonth( string month , string year ,string plate)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             // month() and year() return integers, so the nvarchar parameters are converted
             // implicitly. "3" and "03" both equal month 3, while non-numeric text raises a
             // conversion error.
@@ -123,7 +123,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchCarByYear(string year,string plate)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT [CarNumberPlate],[Date] FROM History WHERE year([Date])= @year AND CarNumberPlate LIKE @CarNumberPlate";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("year", System.Data.SqlDbType.NVarChar);
@@ -150,7 +150,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchByDate(string date)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             // The database and schema are named in the query, so it only works against the
             // AutoCarParking database, whatever catalog the connection string names.
             string sel = "SELECT Distinct  [CarNumberPlate] FROM [AutoCarParking].[dbo].[History] WHERE [Date]= @date";
@@ -176,7 +176,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchByMonth(string month , string year)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Distinct  [CarNumberPlate] FROM [AutoCarParking].[dbo].[History] WHERE month([Date])= @month AND year([Date]) = @year";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("month", System.Data.SqlDbType.NVarChar);
@@ -201,7 +201,7 @@ namespace Business
         /// </summary>
         public ArrayList SearchByYear(string year)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Distinct  [CarNumberPlate] FROM [AutoCarParking].[dbo].[History] WHERE  year([Date]) = @year";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("year", System.Data.SqlDbType.NVarChar);
@@ -225,7 +225,7 @@ namespace Business
         /// </summary>
         public int Countday(string a)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count(Distinct [CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE [Date]= @date";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("date", System.Data.SqlDbType.NVarChar);
@@ -242,7 +242,7 @@ namespace Business
         /// </summary>
         public int CountMonth( string m , string y)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count(Distinct [CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE month([Date])= @month AND year([Date]) = @year";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("month", System.Data.SqlDbType.NVarChar);
@@ -261,7 +261,7 @@ namespace Business
         /// </summary>
         public int CountYear( string y)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count(Distinct [CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE year([Date]) = @year";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("year", System.Data.SqlDbType.NVarChar);
@@ -279,7 +279,7 @@ namespace Business
         /// </summary>
         public int CountPlate(string d,string p)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count([CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE [Date]= @date AND [CarNumberPlate] = @plate";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("date", System.Data.SqlDbType.NVarChar);
@@ -298,7 +298,7 @@ namespace Business
         /// </summary>
         public int CountPlatebyMonth(string m ,string y, string p)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count([CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE month([Date])= @month AND year([Date])= @year AND [CarNumberPlate] = @plate";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("month", System.Data.SqlDbType.NVarChar);
@@ -318,7 +318,7 @@ namespace Business
         /// </summary>
         public int CountPlateByYear(string y, string p)
         {
-            SqlConnection con = new SqlConnection(ConnectionString);
+            using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count([CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE year([Date])= @year AND [CarNumberPlate] = @plate";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("year", System.Data.SqlDbType.NVarChar);

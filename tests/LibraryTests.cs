@@ -147,11 +147,16 @@ namespace CarParking.Tests
         public void Delete_RemovesVisitsCarsAndDriver()
         {
             Drivers p = Register("J9", "Ian", "J9-CAR");
+            Drivers van = new Drivers { PersonalCode = "J9", CarNumberPlate = "J9-VAN", Type = "Van", IsPriority = "False", PaymentDate = "" };
+            Assert.Equal("True", drivers.AddCar(van));
             Visit("J9-CAR", "2009-01-01");
+            Visit("J9-VAN", "2009-01-02");
             Assert.Equal("True", drivers.Delete(p));
             Assert.Null(drivers.Personal("J9").PersonalCode);
             Assert.Null(drivers.loadDriver("J9-CAR").CarNumberPlate);
+            Assert.Null(drivers.loadDriver("J9-VAN").CarNumberPlate);
             Assert.Equal(0, history.CountPlateByYear("2009", "J9-CAR"));
+            Assert.Equal(0, history.CountPlateByYear("2009", "J9-VAN"));
         }
 
         [Fact]
