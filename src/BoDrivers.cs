@@ -263,15 +263,15 @@ namespace Business
             com.Parameters["plate"].Value = plate;
             con.Open();
             SqlDataReader reader = com.ExecuteReader();
-            Drivers country = new Drivers();
+            Drivers driver = new Drivers();
             while (reader.Read())
             {
-                country.CarNumberPlate = reader["CarNumberPlate"].ToString();
-                country.Type = reader["Type"].ToString();
-                country.IsPriority = reader["IsPriority"].ToString();
+                driver.CarNumberPlate = reader["CarNumberPlate"].ToString();
+                driver.Type = reader["Type"].ToString();
+                driver.IsPriority = reader["IsPriority"].ToString();
             }
             con.Close();
-            return country;
+            return driver;
         }
 
         /// <summary>
@@ -287,20 +287,20 @@ namespace Business
             com.Parameters["code"].Value = code;
             con.Open();
             SqlDataReader reader = com.ExecuteReader();
-            Drivers country = new Drivers();
+            Drivers driver = new Drivers();
             while (reader.Read())
             {
                 
-                country.DriverName = reader["DriverName"].ToString();
-                country.Dob = reader["Dob"].ToString();
-                country.PersonalCode = reader["PersonalCode"].ToString();
-                country.Email = reader["Email"].ToString();
-                country.PhoneNumber = reader["PhoneNumber"].ToString();
-                country.Address = reader["Address"].ToString();
+                driver.DriverName = reader["DriverName"].ToString();
+                driver.Dob = reader["Dob"].ToString();
+                driver.PersonalCode = reader["PersonalCode"].ToString();
+                driver.Email = reader["Email"].ToString();
+                driver.PhoneNumber = reader["PhoneNumber"].ToString();
+                driver.Address = reader["Address"].ToString();
                
             }
             con.Close();
-            return country;
+            return driver;
         }
 
         /// <summary>
@@ -454,18 +454,18 @@ namespace Business
             com.Parameters["plate"].Value = plate;
             con.Open();
             SqlDataReader reader = com.ExecuteReader();
-            Drivers country = new Drivers();
+            Drivers driver = new Drivers();
             while (reader.Read())
             {
-                country.CarNumberPlate = reader["CarNumberPlate"].ToString();
-                country.DriverName = reader["DriverName"].ToString();
-                country.PersonalCode = reader["PersonalCode"].ToString();
-                country.Email = reader["Email"].ToString();
-                country.Address = reader["Address"].ToString();
-                country.PaymentDate = reader["PaymentDate"].ToString();
+                driver.CarNumberPlate = reader["CarNumberPlate"].ToString();
+                driver.DriverName = reader["DriverName"].ToString();
+                driver.PersonalCode = reader["PersonalCode"].ToString();
+                driver.Email = reader["Email"].ToString();
+                driver.Address = reader["Address"].ToString();
+                driver.PaymentDate = reader["PaymentDate"].ToString();
             }
             con.Close();
-            return country;
+            return driver;
         }
 
         /// <summary>
@@ -481,19 +481,19 @@ namespace Business
             com.Parameters["plate"].Value = plate;
             con.Open();
             SqlDataReader reader = com.ExecuteReader();
-            Drivers country = new Drivers();
+            Drivers driver = new Drivers();
             while (reader.Read())
             {
-                country.CarNumberPlate = reader["CarNumberPlate"].ToString();
-                country.DriverName = reader["DriverName"].ToString();
-                country.PersonalCode = reader["PersonalCode"].ToString();
-                country.Email = reader["Email"].ToString();
-                country.Address = reader["Address"].ToString();
-                country.IsPaid = reader["IsPaid"].ToString();
-                country.IsPriority = reader["IsPriority"].ToString();
+                driver.CarNumberPlate = reader["CarNumberPlate"].ToString();
+                driver.DriverName = reader["DriverName"].ToString();
+                driver.PersonalCode = reader["PersonalCode"].ToString();
+                driver.Email = reader["Email"].ToString();
+                driver.Address = reader["Address"].ToString();
+                driver.IsPaid = reader["IsPaid"].ToString();
+                driver.IsPriority = reader["IsPriority"].ToString();
             }
             con.Close();
-            return country;
+            return driver;
         }
     }
 }
