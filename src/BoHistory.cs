@@ -223,18 +223,17 @@ namespace Business
         /// Counts distinct cars on a date. COUNT always returns one row, so the cast to int gets 0
         /// rather than null when nothing matches.
         /// </summary>
-        public int Countday(string a)
+        public int Countday(string date)
         {
             using SqlConnection con = new SqlConnection(ConnectionString);
             string sel = "SELECT Count(Distinct [CarNumberPlate]) FROM [AutoCarParking].[dbo].[History] WHERE [Date]= @date";
             SqlCommand cmd = new SqlCommand(sel, con);
             cmd.Parameters.Add("date", System.Data.SqlDbType.NVarChar);
-            cmd.Parameters["date"].Value = (object)a ?? DBNull.Value;
+            cmd.Parameters["date"].Value = (object)date ?? DBNull.Value;
             con.Open();
-            int reader = 0;
-            reader = (int)cmd.ExecuteScalar();
+            int count = (int)cmd.ExecuteScalar();
             con.Close();
-            return reader;
+            return count;
 
         }
         /// <summary>
@@ -250,10 +249,9 @@ namespace Business
             cmd.Parameters.Add("year", System.Data.SqlDbType.NVarChar);
             cmd.Parameters["year"].Value = (object)y ?? DBNull.Value;
             con.Open();
-            int reader = 0;
-            reader = (int)cmd.ExecuteScalar();
+            int count = (int)cmd.ExecuteScalar();
             con.Close();
-            return reader;
+            return count;
 
         }
         /// <summary>
@@ -267,10 +265,9 @@ namespace Business
             cmd.Parameters.Add("year", System.Data.SqlDbType.NVarChar);
             cmd.Parameters["year"].Value = (object)y ?? DBNull.Value;
             con.Open();
-            int reader = 0;
-            reader = (int)cmd.ExecuteScalar();
+            int count = (int)cmd.ExecuteScalar();
             con.Close();
-            return reader;
+            return count;
 
         }
         /// <summary>
@@ -287,10 +284,9 @@ namespace Business
             cmd.Parameters.Add("plate", System.Data.SqlDbType.NVarChar);
             cmd.Parameters["plate"].Value = (object)p ?? DBNull.Value;
             con.Open();
-            int reader = 0;
-            reader = (int)cmd.ExecuteScalar();
+            int count = (int)cmd.ExecuteScalar();
             con.Close();
-            return reader;
+            return count;
         }
         /// <summary>
         /// Visits of exact plate p in month m of year y. A car entered twice on the same day counts
@@ -308,10 +304,9 @@ namespace Business
             cmd.Parameters.Add("plate", System.Data.SqlDbType.NVarChar);
             cmd.Parameters["plate"].Value = (object)p ?? DBNull.Value;
             con.Open();
-            int reader = 0;
-            reader = (int)cmd.ExecuteScalar();
+            int count = (int)cmd.ExecuteScalar();
             con.Close();
-            return reader;
+            return count;
         }
         /// <summary>
         /// Visits of exact plate p during year y.
@@ -326,10 +321,9 @@ namespace Business
             cmd.Parameters.Add("plate", System.Data.SqlDbType.NVarChar);
             cmd.Parameters["plate"].Value = (object)p ?? DBNull.Value;
             con.Open();
-            int reader = 0;
-            reader = (int)cmd.ExecuteScalar();
+            int count = (int)cmd.ExecuteScalar();
             con.Close();
-            return reader;
+            return count;
         }
     }
     
